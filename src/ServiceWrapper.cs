@@ -1,4 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
 using System.ServiceModel;
+using System.ServiceModel.Description;
 
 namespace KactusDiscovery
 {
@@ -12,6 +16,7 @@ namespace KactusDiscovery
         public ServiceWrapper(string server, string service)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(), "net.tcp://" + server + "/" + service);
+            OperationKnownTypes.Apply(factory.Endpoint.Contract);
             channel = factory.CreateChannel();
         }
 
@@ -21,6 +26,35 @@ namespace KactusDiscovery
         public T Channel
         {
             get { return channel; }
+        }
+    }
+
+    /// <summary>
+    /// Hands an operation's ServiceKnownType types to the serializers of its messages. Mono's
+    /// formatter drops them for synchronous operations, so an object parameter or result that
+    /// holds an object[] could not be sent.
+    /// </summary>
+    public class OperationKnownTypes : DataContractSerializerOperationBehavior
+    {
+        private OperationDescription operation;
+
+        public OperationKnownTypes(OperationDescription operation) : base(operation)
+        {
+            this.operation = operation;
+        }
+
+        public override XmlObjectSerializer CreateSerializer(Type type, string name, string ns, IList<Type> knownTypes)
+        {
+            return base.CreateSerializer(type, name, ns, operation.KnownTypes);
+        }
+
+        public static void Apply(ContractDescription contract)
+        {
+            foreach (OperationDescription operation in contract.Operations)
+            {
+                operation.Behaviors.Remove<DataContractSerializerOperationBehavior>();
+                operation.Behaviors.Add(new OperationKnownTypes(operation));
+            }
         }
     }
 }
