@@ -90,19 +90,19 @@ namespace Gateway.Client
             }
             catch (CommunicationException)
             {
-                // On a dropped connection or timeout this reconnects and sends the same call once
-                // more. The retry is not wrapped, so a second failure leaves the method as it is.
+                // On a dropped connection this reconnects and sends the same call once more. The
+                // retry is not wrapped, so a second failure leaves the method as it is.
                 InicializaServer();
                 object obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out  ErrorCount, ref OwnerData);
                 if (obj == null) { return DBNull.Value; }
                 else { return obj; }
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
+                // The server may have applied the delta already, so after a timeout this only
+                // reconnects and does not send it again.
                 InicializaServer();
-                object obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out  ErrorCount, ref OwnerData);
-                if (obj == null) { return DBNull.Value; }
-                else { return obj; }
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ec)
             {
@@ -327,12 +327,13 @@ namespace Gateway.Client
         #endregion
         #endregion
         /// <summary>
-        /// Stores both values for later reconnects, then replaces the current channel.
+        /// Stores both values for later reconnects, then aborts the current channel and replaces it.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
                 g_valueB = valueB;
+            if (com != null) { ((IClientChannel)com).Abort(); }
 
             com = new ServiceWrapper<Gateway.Client.ServiceReference.IAppService>(valueA, valueB).Channel;
 
@@ -551,8 +552,9 @@ namespace Gateway.Client
         }
         /// <summary>
         /// Like the data-provider calls, SQL execution reconnects and retries once after a dropped
-        /// connection or a timeout. The cast is repeated in each retry because the try-block local
-        /// is not in scope there.
+        /// connection. After a timeout it reconnects but reports the fixed message instead of
+        /// retrying, as the server may have run the statement already. The cast is repeated in the
+        /// retry because the try-block local is not in scope there.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -579,14 +581,10 @@ namespace Gateway.Client
                 return retorno;
 
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                object[] inValues = (object[])pDataIN;
-                object[] outValues;
-                int retorno = com.EjecutarSQL(inValues, out outValues, out pStError);
-                pDataOUT = outValues;
-                return retorno;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (System.Exception ec)
             {

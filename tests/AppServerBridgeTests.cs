@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using AppServer;
@@ -129,6 +130,9 @@ public class AppServerBridgeTests : IDisposable
     {
         Login();
         RestartServer();
+        // Mono reports the dropped connection as a timeout, so the statement is not sent again.
+        COMException inactivity = Assert.Throws<COMException>(() => bridge.EjecutarSQL(new object[] { "SELECT ?", 7L }, out data, out error));
+        Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", inactivity.Message);
         Assert.Equal(0, bridge.EjecutarSQL(new object[] { "SELECT ?", 7L }, out data, out error));
         Assert.Equal(new object[] { 7L }, (object[])((object[])data)[0]);
         RestartServer();
@@ -136,8 +140,34 @@ public class AppServerBridgeTests : IDisposable
         object[] records = (object[])bridge.AS_GetRecords("", -1, out count, 0, "SELECT ?", ref parameters, ref owner);
         Assert.Equal(new object[] { 8L }, (object[])records[0]);
         RestartServer();
-        COMException inactivity = Assert.Throws<COMException>(() => bridge.Generic(new object[] { 1 }, out data));
+        inactivity = Assert.Throws<COMException>(() => bridge.Generic(new object[] { 1 }, out data));
         Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", inactivity.Message);
+    }
+
+    /// <summary>
+    /// Holds the server's database while a write is sent, so the client times out after the
+    /// server took the call.
+    /// </summary>
+    private COMException TimeoutWhileServerBusy(Action write)
+    {
+        object channel = typeof(AppServerBridge).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bridge);
+        ((IContextChannel)channel).OperationTimeout = TimeSpan.FromSeconds(1);
+        lock (typeof(AppService).GetField("db", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
+        {
+            return Assert.Throws<COMException>(write);
+        }
+    }
+
+    [Fact]
+    public void WriteThatTimesOutIsReportedAndNotSentAgain()
+    {
+        Login();
+        COMException timeout = TimeoutWhileServerBusy(() => bridge.EjecutarSQL(new object[] { "INSERT INTO PROGRAMAS VALUES (?, ?)", "PRG9", "/bin/prg9" }, out data, out error));
+        Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", timeout.Message);
+        Assert.Equal(0, bridge.EjecutarSQL(new object[] { "SELECT ?", 5L }, out data, out error));
+        Assert.Equal(new object[] { 5L }, (object[])((object[])data)[0]);
+        TimeoutWhileServerBusy(() => bridge.AS_ApplyUpdates("PROGRAMAS", new object[] { new object[] { "PRG9", "/bin/prg9" } }, 0, out count, ref owner));
+        Assert.Equal(new object[] { "codigo", "ruta" }, (object[])bridge.AS_GetParams("PROGRAMAS", ref owner));
     }
 
     [Fact]
