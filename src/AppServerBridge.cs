@@ -43,8 +43,8 @@ namespace Gateway.Client
         /// The pair last given to Set_Appserver, reused to rebuild the channel after a connection
         /// failure.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_server;
+        private string g_service;
 
         /// <summary>
         /// Rebuilds the channel and logs in again with the stored login data. It needs
@@ -54,7 +54,7 @@ namespace Gateway.Client
         private void InicializaServer()
         {
 
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_service);
 
 
             // ProgramLogin returns 0 on its own communication or timeout failure, so that case
@@ -329,13 +329,13 @@ namespace Gateway.Client
         /// <summary>
         /// Stores both values for later reconnects, then aborts the current channel and replaces it.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string server, string service)
         {
-            g_valueA = valueA;
-                g_valueB = valueB;
+            g_server = server;
+                g_service = service;
             if (com != null) { ((IClientChannel)com).Abort(); }
 
-            com = new ServiceWrapper<Gateway.Client.ServiceReference.IAppService>(valueA, valueB).Channel;
+            com = new ServiceWrapper<Gateway.Client.ServiceReference.IAppService>(server, service).Channel;
 
 
         }

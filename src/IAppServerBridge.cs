@@ -10,7 +10,7 @@ namespace Gateway.Client
 	[ComVisibleAttribute(true), GuidAttribute( "7529E803-0A19-470D-8ED9-11CE6585E535")]
 	public interface IAppServerBridge
 	{
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string server, string service);
 		int ProgramLogin(object p_data_in, out object p_data_out,out string p_txtError);
 		int Generic(object pDataIN,out object pDataOUT);
         
