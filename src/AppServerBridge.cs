@@ -106,7 +106,7 @@ namespace Gateway.Client
             }
             catch (Exception ec)
             {
-                throw new System.Runtime.InteropServices.COMException(ec.GetType().FullName + ec.Message);
+                throw new COMException(ec.GetType().FullName + ec.Message);
             }
 
         }
@@ -335,7 +335,7 @@ namespace Gateway.Client
                 g_service = service;
             if (com != null) { ((IClientChannel)com).Abort(); }
 
-            com = new ServiceWrapper<Gateway.Client.ServiceReference.IAppService>(server, service).Channel;
+            com = new ServiceWrapper<ServiceReference.IAppService>(server, service).Channel;
 
 
         }
@@ -425,8 +425,7 @@ namespace Gateway.Client
         {
             try
             {
-                DateTime retorno = com.BuscarFechaServidor();
-                return retorno;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException ex)
             {
@@ -502,8 +501,7 @@ namespace Gateway.Client
             try
             {
                 object[] inValues = (object[])pDataIN;
-                int retorno = com.GenerarRMT(inValues);
-                return retorno;
+                return com.GenerarRMT(inValues);
 
             }
             catch (FaultException ex)
